@@ -187,7 +187,10 @@ namespace Autodesk.Inventor.HomeBaseVaultCommandsNS
                     // so on by position, so each call overwrites the files of the previous one,
                     // and iconsArray holds those paths.
                     string bitmapFileName = System.IO.Path.GetTempPath() + "VaultIcon" + index.ToString() + ".png";
-                    icon.Icon.ToBitmap().Save(bitmapFileName, System.Drawing.Imaging.ImageFormat.Png);
+                    using (System.Drawing.Bitmap bitmap = icon.Icon.ToBitmap())
+                    {
+                        bitmap.Save(bitmapFileName, System.Drawing.Imaging.ImageFormat.Png);
+                    }
 
                     iconsArray.Add(bitmapFileName);
                     descriptionsArray.Add(icon.Description);
