@@ -120,7 +120,10 @@ namespace Autodesk.DataManagement.Addin.Vault.Entry
                 Description = description;
                 Tooltip = tooltip;
                 // A blank placeholder: the stand-in ships no art.
-                Icon = Icon.FromHandle(new Bitmap(16, 16).GetHicon());
+                using (Bitmap blank = new Bitmap(16, 16))
+                {
+                    Icon = Icon.FromHandle(blank.GetHicon());
+                }
             }
 
             public int SortOrder { get; }
