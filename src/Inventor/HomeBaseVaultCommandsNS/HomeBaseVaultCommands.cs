@@ -235,7 +235,6 @@ namespace Autodesk.Inventor.HomeBaseVaultCommandsNS
         private static FileIteration getFileIteration(Connection connection, string strLocalFileName)
         {
             FileIteration fileiteration = null;
-            System.Collections.Generic.List<Autodesk.Connectivity.WebServices.File> allFiles = new System.Collections.Generic.List<Autodesk.Connectivity.WebServices.File>();
 
             string vaultPath = ConvertLocalPathToVaultPath(connection, strLocalFileName);
             if (vaultPath == null)
