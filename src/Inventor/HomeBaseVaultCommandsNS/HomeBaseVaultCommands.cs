@@ -148,8 +148,7 @@ namespace Autodesk.Inventor.HomeBaseVaultCommandsNS
 
                     if (propDefs.Count > 0)
                     {
-                        IEntity entity = fileEntity; // the file iteration is a Vault Entity. 
-                        count = GetPropertyValues(connection, entity, propDefs, ref TFilePropValues);
+                        count = GetPropertyValues(connection, fileEntity, propDefs, ref TFilePropValues);
                     }
                 }
             }
@@ -228,8 +227,7 @@ namespace Autodesk.Inventor.HomeBaseVaultCommandsNS
 
         private static string ConvertLocalPathToVaultPath(Connection connection, string strLocalFileName)
         {
-            string vaultPath = ActiveConnection.ComputeVaultPath(strLocalFileName);
-            return vaultPath;
+            return ActiveConnection.ComputeVaultPath(strLocalFileName);
         }
 
         private static FileIteration getFileIteration(Connection connection, string strLocalFileName)
